@@ -260,7 +260,7 @@ namespace RalvoDor.MSO7000X.Touch
             if (_TouchControl.InvokeRequired)
             {
                 //跨线程执行转换
-                p = _TouchControl.Invoke(new Func<Point>(() => _TouchControl.PointToClient(screenpoint)));
+                p = (Point)_TouchControl.Invoke(new Func<Point>(() => _TouchControl.PointToClient(screenpoint)));
             }
             else
             {
