@@ -10,7 +10,7 @@ namespace RalvoDor.MSO7000X.Touch
     {
         /// <summary>
         /// Implementers are expected to expose these as field-like events, because TouchHelperEx
-        /// raises them by reflecting on the public fields of those names.
+        /// raises them by reflecting on the non-public fields behind them, of those names.
         /// </summary>
         event Action<int, int> TouchDown;
         event Action<int, int, int, int> TouchMove;

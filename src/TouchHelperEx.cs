@@ -19,7 +19,7 @@ namespace RalvoDor.MSO7000X.Touch
 
         public TouchHelperEx(Control ctl):base(ctl)
         {
-            // Each helper event is re-raised as the control's own public event field of the same
+            // Each helper event is re-raised as the control's own event field of the same
             // name.
             TouchDown += (x, y) => RaiseControlEvent(nameof(TouchDown),new object[] { x, y });
             TouchMove += (x, y,transX,transY) => RaiseControlEvent(nameof(TouchMove), new object[] { x, y ,transX,transY});
@@ -30,10 +30,10 @@ namespace RalvoDor.MSO7000X.Touch
 
         private  void RaiseControlEvent(string eventName, object[] eventArgs)
         {
-            // The control must declare a public instance field with this exact name; a field-like
-            // event such as those in ITouchAble qualifies. If no such field exists, or it holds no
-            // subscribers, this line throws.
-            var e = _TouchControl.GetType().GetField(eventName, BindingFlags.Instance | BindingFlags.Public).GetValue(_TouchControl);
+            // The control must declare an instance field with this exact name; the private field
+            // behind a field-like event such as those in ITouchAble qualifies. If no such field
+            // exists, or it holds no subscribers, this line throws.
+            var e = _TouchControl.GetType().GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_TouchControl);
             e.GetType().GetMethod("Invoke").Invoke(e, eventArgs);
 
         }

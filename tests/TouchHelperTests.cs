@@ -46,11 +46,11 @@ public class TouchHelperTests : IDisposable
 
     public void Dispose() => _form.Dispose();
 
-    // Pumps the UI thread until the expected events have arrived (in any order) or two seconds pass.
-    internal static void PumpUntil(Func<bool> done)
+    // Pumps the UI thread until the expected events have arrived (in any order) or the time is up.
+    internal static void PumpUntil(Func<bool> done, int milliseconds = 2000)
     {
         var watch = Stopwatch.StartNew();
-        while (!done() && watch.ElapsedMilliseconds < 2000)
+        while (!done() && watch.ElapsedMilliseconds < milliseconds)
         {
             Application.DoEvents();
             Thread.Sleep(5);
