@@ -76,7 +76,7 @@ static int FindManipulator(ManipulationHelper *helper, int id)
 
 static Shape MeasureShape(ManipulationHelper *helper)
 {
-    Shape shape = { 0, 0, 0 };
+    Shape shape = { 0 };
     int i;
     for (i = 0; i < helper->count; i++)
     {
@@ -118,11 +118,11 @@ HELPER_API void HELPER_CALL ProcessDown(ManipulationHelper *helper, int manipula
     }
     helper->manipulators[i].x = x;
     helper->manipulators[i].y = y;
+    helper->lastTime = NowMilliseconds();
     if (helper->count == 1)
     {
         helper->translationX = helper->translationY = helper->expansion = helper->rotation = 0;
         helper->scale = 1;
-        helper->lastTime = NowMilliseconds();
         helper->started(x, y);
     }
 }

@@ -84,9 +84,12 @@ public class TouchHelperTests : IDisposable
         Expect("Scale >1 Horizontal");
 
         TouchScreen.Touch(_panel, (2, "move", 150, 100));
-        TouchScreen.Touch(_panel, (1, "up", 100, 100), (2, "up", 150, 100));
+        TouchScreen.Touch(_panel, (1, "up", 100, 100));
+        TouchScreen.Touch(_panel, (2, "up", 150, 100));
         Expect("Scale <1 Horizontal", "Up 150 100");
         Assert.DoesNotContain(_events, e => e.StartsWith("Rotation"));
+        // Only the first finger down and the last finger up are reported.
+        Assert.Equal(new[] { "Down 100 100", "Up 150 100" }, _events.Where(e => e.StartsWith("Down") || e.StartsWith("Up")));
     }
 
     [Fact]
