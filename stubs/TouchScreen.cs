@@ -1,7 +1,7 @@
 // Stand-in for a touchscreen and for Windows' delivery of WM_TOUCH, for this machine, which has neither.
 // It turns touch points given in a control's client pixels into TOUCHINPUT records in hundredths of a
 // screen pixel, in a block that stubs/user32.c reads and frees, and hands the control's window procedure
-// a WM_TOUCH (or a mouse message) on its UI thread, as Windows' dispatch would.
+// a WM_TOUCH (or a WM_MOUSEMOVE) on its UI thread, as Windows' dispatch would.
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -42,11 +42,11 @@ public static class TouchScreen
     }
 
     /// <summary>
-    /// One mouse message (WM_MOUSEMOVE unless told) at the given client pixel.
+    /// One WM_MOUSEMOVE at the given client pixel.
     /// </summary>
-    public static void Mouse(Control control, int x, int y, int msg = WM_MOUSEMOVE)
+    public static void Mouse(Control control, int x, int y)
     {
-        Send(control, msg, IntPtr.Zero, (IntPtr)((y << 16) | (x & 0xFFFF)));
+        Send(control, WM_MOUSEMOVE, IntPtr.Zero, (IntPtr)((y << 16) | (x & 0xFFFF)));
     }
 
     private static void Send(Control control, int msg, IntPtr wParam, IntPtr lParam)
