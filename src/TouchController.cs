@@ -58,11 +58,13 @@ namespace RalvoDor.MSO7000X.Touch
         {
             // Every Plug and Play entity is enumerated on each call, and the first one whose name
             // matches wins.
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM win32_PnPEntity");
-            foreach (ManagementObject i in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM win32_PnPEntity"))
+            using (ManagementObjectCollection entities = searcher.Get())
+            foreach (ManagementObject i in entities)
             {
                 if (Convert.ToString(i["Name"]) == DeviceName)
                     return i;
+                i.Dispose();
             }
             return null;
         }

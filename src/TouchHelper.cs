@@ -29,6 +29,7 @@ namespace RalvoDor.MSO7000X.Touch
         private bool _TouchingFlag = false; //触控状态标志
         private ScaleDirection _SclDrection = ScaleDirection.Both;  //接收触控缩放事件的方向标志
         private CancellationTokenSource _TokenSource;       //接收TokenSource的属性变量，主要用于在验证执行异步任务过程中发生的延时操作
+        private Task _EventTask = Task.CompletedTask;       //Last queued event task; each callback's events run after it, so they keep their order
 
         /// <summary>
         /// Sums of all current touch point coordinates, in hundredths of a pixel, refreshed on
@@ -116,7 +117,7 @@ namespace RalvoDor.MSO7000X.Touch
             _TokenSource?.Cancel();//取消继续执行之前缓冲的任务
             _TouchingFlag = true; //置起触控状态标志            
 
-            await Task.Run(() =>
+            await (_EventTask = _EventTask.ContinueWith(t =>
             {
                 var p = TranslateTouchXYToClient(x, y);// 将触控点位置信息转化为相应位置的坐标位置
                 if (TouchDown != null)// 触发"开始事件"(TouchDown)            
@@ -125,7 +126,7 @@ namespace RalvoDor.MSO7000X.Touch
                     // until they finish.
                     _TouchControl.Invoke(TouchDown, p.X, p.Y);
                 }
-            });
+            }));
         }
         #endregion
 
@@ -152,7 +153,7 @@ namespace RalvoDor.MSO7000X.Touch
             // Deltas that arrive once the touching flag has been cleared are ignored.
             if (!_TouchingFlag) return;   //若当前没有处于触控（可以是移动触控点超出触控范围）状态，则不执行任何操作，直接返回
 
-            Task.Run(() =>
+            _EventTask = _EventTask.ContinueWith(t =>
             {
                 var p = TranslateTouchXYToClient(x, y);// 将触控点位置信息转化为相应位置的坐标位置，用于给调用层传递合适的位置信息        
 
@@ -194,7 +195,7 @@ namespace RalvoDor.MSO7000X.Touch
                                                             float cumulativeTranslationY, float cumulativeScale,
                                                             float cumulativeExpansion, float cumulativeRotation)
         {
-            Task.Run(() =>
+            _EventTask = _EventTask.ContinueWith(t =>
             {
                 var p = TranslateTouchXYToClient(x, y);// 将触控点位置信息转化为相应位置的坐标位置，用于给调用层传递合适的位置信息             
                 if (TouchUp != null)// 触发"结束事件"(TouchUp)
@@ -205,18 +206,18 @@ namespace RalvoDor.MSO7000X.Touch
 
             // The touching flag stays set for 100 ms after completion, so mouse messages generated
             // by the touch are still swallowed; a new touch within that window cancels the reset.
-            _TokenSource = new CancellationTokenSource();
+            var tokenSource = _TokenSource = new CancellationTokenSource();
             try
             {
-                await Task.Delay(100, _TokenSource.Token);
+                await Task.Delay(100, tokenSource.Token);
                 _TouchingFlag = false;//重置触控状态标志
             }
             catch { }
             finally
             {
-                // Cleared in all cases, so a later Cancel call from a new touch is a no-op once
-                // the delay has ended.
-                _TokenSource = null;
+                // Cleared unless a later completion has already set its own, so a later Cancel call
+                // from a new touch is a no-op once the delay has ended.
+                if (_TokenSource == tokenSource) _TokenSource = null;
             }
         } 
         #endregion

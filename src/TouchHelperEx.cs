@@ -32,9 +32,9 @@ namespace RalvoDor.MSO7000X.Touch
         {
             // The control must declare an instance field with this exact name; the private field
             // behind a field-like event such as those in ITouchAble qualifies. If no such field
-            // exists, or it holds no subscribers, this line throws.
+            // exists this line throws; a field holding no subscribers raises nothing.
             var e = _TouchControl.GetType().GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_TouchControl);
-            e.GetType().GetMethod("Invoke").Invoke(e, eventArgs);
+            e?.GetType().GetMethod("Invoke").Invoke(e, eventArgs);
 
         }
 

@@ -62,6 +62,19 @@ public class TouchHelperExTests : IDisposable
     }
 
     [Fact]
+    public void AnEventWithoutHandlersDoesNotStopTheOthers()
+    {
+        var bare = new TouchExPanel { Dock = DockStyle.Fill };
+        _form.Controls.Add(bare);
+        bare.TouchHelperEx = new TouchHelperEx(bare);
+        bare.TouchUp += (x, y) => _events.Add($"Bare up {x} {y}");
+
+        TouchScreen.Touch(bare, (1, "down", 50, 60));
+        TouchScreen.Touch(bare, (1, "up", 50, 60));
+        Expect("Bare up 50 60");
+    }
+
+    [Fact]
     public void MouseMessagesAreHeldBackDuringATouchAndFor100MsAfterIt()
     {
         TouchScreen.Mouse(_panel, 5, 6);

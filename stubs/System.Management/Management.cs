@@ -10,7 +10,8 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    // The searcher, the collection and the objects hold nothing to release here, so Dispose does nothing.
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string _queryString;
 
@@ -36,9 +37,11 @@ namespace System.Management
             }
             return new ManagementObjectCollection(devices);
         }
+
+        public void Dispose() { }
     }
 
-    public class ManagementObjectCollection
+    public class ManagementObjectCollection : IDisposable
     {
         private readonly List<ManagementBaseObject> _objects;
 
@@ -51,6 +54,8 @@ namespace System.Management
         {
             return new ManagementObjectEnumerator(_objects.GetEnumerator());
         }
+
+        public void Dispose() { }
 
         public class ManagementObjectEnumerator : IDisposable
         {
@@ -69,11 +74,13 @@ namespace System.Management
         }
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : IDisposable
     {
         protected readonly Dictionary<string, object> Properties = new Dictionary<string, object>();
 
         public object this[string propertyName] => Properties[propertyName];
+
+        public void Dispose() { }
     }
 
     public class ManagementObject : ManagementBaseObject
