@@ -80,7 +80,7 @@ namespace RalvoDor.MSO7000X.Touch
                 // fingers at (10000,20000) and (30000,40000) give (40000,60000).
                 _CurrentTouchPointSum.Item1 = _CurrentTouchPointSum.Item2 = 0;  //恢复当前触控点坐标之和为0
                 //执行触控和计算，用于判断触控事件
-                ti.Cast<TouchWin32.TOUCHINPUT>().ToList().ForEach(input =>
+                ti.ToList().ForEach(input =>
                 {
                     _CurrentTouchPointSum.Item1 += input.x; _CurrentTouchPointSum.Item2 += input.y;
                 });
